@@ -79,7 +79,7 @@ namespace ZTLauncher.Updater
                 return;
             }
 
-            Process.Start(launcherProcessPath);
+            Process.Start(new ProcessStartInfo(launcherProcessPath) { WorkingDirectory = root });
             Console.WriteLine("Launcher restarted");
 
             // exit updater

@@ -43,7 +43,7 @@ public class UpdaterTests : IDisposable
     }
 
     [Fact]
-    public void Update_EndsLauncher_UnpacksZipOverRoot_DeletesIt_AndRestartsLauncher()
+    public void Update_EndsLauncher_UnpacksZipOverRoot_DeletesIt_AndRestartsLauncherInRoot()
     {
         File.WriteAllText(Path.Combine(root, "Readme.txt"), "old");
         MakeZip("ZTLauncher1.1.zip");
@@ -58,6 +58,7 @@ public class UpdaterTests : IDisposable
         Assert.False(File.Exists(Path.Combine(root, "ZTLauncher1.1.zip")));
         string started = Path.Combine(root, "started.txt");
         Assert.True(SpinWait.SpinUntil(() => File.Exists(started), 5000));
+        Assert.Equal(root, File.ReadAllText(started).Trim());
     }
 
     [Fact]
