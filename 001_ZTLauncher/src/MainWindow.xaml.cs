@@ -97,7 +97,7 @@ public partial class MainWindow : Window
     {
         InitializeComponent();
         updater.CheckVersions();
-        rootPath = Directory.GetCurrentDirectory();
+        rootPath = AppDomain.CurrentDomain.BaseDirectory;
         gamePath = Path.Combine(rootPath, "FlingRush5");
         updaterPath = Path.Combine(rootPath, "Updater");
         gameExe = Path.Combine(rootPath, "FlingRush5", "FlingRush5.exe");
@@ -122,6 +122,11 @@ public partial class MainWindow : Window
 
 
         // Update logic
+        if (updater.OnlineVersionUpdater == "Unknown" || updater.OnlineVersionLauncher == "Unknown" || updater.OnlineVersionGame == "Unknown")
+        {
+            Status = LauncherStatus.failed;
+        }
+        else
         if (updater.OnlineVersionUpdater != updater.LocalVersionUpdater)
         {
             Status = LauncherStatus.updaterUpdateRequired;
@@ -182,18 +187,18 @@ public partial class MainWindow : Window
                 case LauncherStatus.launcherUpdateRequired:
                     Status = LauncherStatus.launcherDownloading;
                     client.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadLauncherCompletedCallback);
-                    client.DownloadFileAsync(new Uri(Path.Combine(SERVER_PATH, updater.GetZipNameLauncher())), updater.GetZipNameLauncher());
+                    client.DownloadFileAsync(new Uri(Path.Combine(SERVER_PATH, updater.GetZipNameLauncher())), Path.Combine(rootPath, updater.GetZipNameLauncher()));
                     break;
                     case LauncherStatus.updaterUpdateRequired:
                     Status = LauncherStatus.updaterDownloading;
                     client.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadUpdaterCompletedCallback);                    
-                    client.DownloadFileAsync(new Uri(Path.Combine(SERVER_PATH, updater.GetZipNameUpdater())), updater.GetZipNameUpdater());
+                    client.DownloadFileAsync(new Uri(Path.Combine(SERVER_PATH, updater.GetZipNameUpdater())), Path.Combine(rootPath, updater.GetZipNameUpdater()));
                     break;
 
                 case LauncherStatus.gameUpdateRequired:
                     Status = LauncherStatus.gameDownloading;
                     client.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadGameCompletedCallback);
-                    client.DownloadFileAsync(new Uri(Path.Combine(SERVER_PATH, updater.GetZipNameGame())), updater.GetZipNameGame());
+                    client.DownloadFileAsync(new Uri(Path.Combine(SERVER_PATH, updater.GetZipNameGame())), Path.Combine(rootPath, updater.GetZipNameGame()));
                     break;
 
             }
@@ -206,10 +211,21 @@ public partial class MainWindow : Window
         }
     }
 
+    private bool DownloadFailed(AsyncCompletedEventArgs e)
+    {
+        if (e.Error != null)
+        {
+            Status = LauncherStatus.failed;
+            MessageBox.Show($"Error downloading update: {e.Error}");
+        }
+        return e.Error != null;
+    }
+
     void DownloadGameCompletedCallback(object sender, AsyncCompletedEventArgs e)
     {
+        if (DownloadFailed(e)) return;
         Status = LauncherStatus.gameExtracting;
-        string zipFileName = updater.GetZipNameGame();
+        string zipFileName = Path.Combine(rootPath, updater.GetZipNameGame());
         Task.Run(() =>
         {
             try
@@ -238,8 +254,9 @@ public partial class MainWindow : Window
 
     void DownloadUpdaterCompletedCallback(object sender, AsyncCompletedEventArgs e)
     {
+        if (DownloadFailed(e)) return;
         Status = LauncherStatus.updaterExtracting;
-        string zipFileName = updater.GetZipNameUpdater();
+        string zipFileName = Path.Combine(rootPath, updater.GetZipNameUpdater());
         Task.Run(() =>
         {
             try
@@ -268,6 +285,7 @@ public partial class MainWindow : Window
 
     void DownloadLauncherCompletedCallback(object sender, AsyncCompletedEventArgs e)
     {
+        if (DownloadFailed(e)) return;
         Status = LauncherStatus.launcherUpdate;
         string zipFileName = updater.GetZipNameLauncher();
 
