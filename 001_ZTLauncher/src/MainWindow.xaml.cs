@@ -186,18 +186,18 @@ public partial class MainWindow : Window
             {
                 case LauncherStatus.launcherUpdateRequired:
                     Status = LauncherStatus.launcherDownloading;
-                    client.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadLauncherCompletedCallback);
+                    client.DownloadFileCompleted += DownloadLauncherCompletedCallback;
                     client.DownloadFileAsync(new Uri(Path.Combine(SERVER_PATH, updater.GetZipNameLauncher())), Path.Combine(rootPath, updater.GetZipNameLauncher()));
                     break;
                     case LauncherStatus.updaterUpdateRequired:
                     Status = LauncherStatus.updaterDownloading;
-                    client.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadUpdaterCompletedCallback);                    
+                    client.DownloadFileCompleted += DownloadUpdaterCompletedCallback;
                     client.DownloadFileAsync(new Uri(Path.Combine(SERVER_PATH, updater.GetZipNameUpdater())), Path.Combine(rootPath, updater.GetZipNameUpdater()));
                     break;
 
                 case LauncherStatus.gameUpdateRequired:
                     Status = LauncherStatus.gameDownloading;
-                    client.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadGameCompletedCallback);
+                    client.DownloadFileCompleted += DownloadGameCompletedCallback;
                     client.DownloadFileAsync(new Uri(Path.Combine(SERVER_PATH, updater.GetZipNameGame())), Path.Combine(rootPath, updater.GetZipNameGame()));
                     break;
 
