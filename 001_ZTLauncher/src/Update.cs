@@ -72,17 +72,17 @@ internal class Update
 
     public string GetZipNameGame()
     {
-        return $"FlingRush{this.OnlineVersionGame}.zip";
+        return $"FlingRush{OnlineVersionGame}.zip";
     }
 
     public string GetZipNameUpdater()
     {
-        return $"ZTUpdater{this.OnlineVersionUpdater}.zip";
+        return $"ZTUpdater{OnlineVersionUpdater}.zip";
     }
 
     public string GetZipNameLauncher()
     {
-        return $"ZTLauncher{this.OnlineVersionLauncher}.zip";
+        return $"ZTLauncher{OnlineVersionLauncher}.zip";
     }
 
 }
